@@ -158,21 +158,21 @@ namespace KNmPaparBD
         }
         public object AS_DataRequest(String ProviderName, Object Data)
         {
-            Object[] array;
-
-            // Any Data other than DBNull must already be an object[]. Otherwise the cast throws
-            // InvalidCastException, which the last catch reports as a COMException prefixed with
-            // the type name.
-            if (!(Data is DBNull))
-                array = (Object[])Data;
-            else
-            {
-                array = new Object[1];
-                array[0] = "";
-            }
+            Object[] array = null;
 
             try
             {
+                // Any Data other than DBNull must already be an object[]. Otherwise the cast throws
+                // InvalidCastException, which the last catch reports as a COMException prefixed with
+                // the type name.
+                if (!(Data is DBNull))
+                    array = (Object[])Data;
+                else
+                {
+                    array = new Object[1];
+                    array[0] = "";
+                }
+
                 return com.AS_DataRequest(ProviderName, array);
             }
             catch (FaultException ex)
