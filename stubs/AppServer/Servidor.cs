@@ -136,19 +136,13 @@ namespace AppServer
                 texto.Add(Texto(args[i]));
             }
             Log.WriteLine(sesion.Nombre() + " " + op.Name + "(" + string.Join(", ", texto) + ")");
+            // An exception thrown here goes back as a fault from Atender.
+            if (sesion.Usuario == null && op.Name != "ProgramLogin")
+                throw new FaultException("Sesión no iniciada");
             Object resultado;
-            try
+            lock (Db)
             {
-                if (sesion.Usuario == null && op.Name != "ProgramLogin")
-                    throw new FaultException("Sesión no iniciada");
-                lock (Db)
-                {
-                    resultado = op.Invoke(sesion, BindingFlags.DoNotWrapExceptions, null, args, null);
-                }
-            }
-            catch (Exception ex)
-            {
-                return Falla(pedido, ex.Message);
+                resultado = op.Invoke(sesion, BindingFlags.DoNotWrapExceptions, null, args, null);
             }
             List<Tuple<string, Type, Object>> partes = new List<Tuple<string, Type, Object>>();
             if (op.ReturnType != typeof(void))
@@ -179,7 +173,7 @@ namespace AppServer
             return new DataContractSerializer(tipo, nombre, Ns, conocidos);
         }
 
-        internal static string Texto(Object valor)
+        private static string Texto(Object valor)
         {
             if (valor is Object[])
                 return "{" + string.Join(", ", ((Object[])valor).Select(Texto)) + "}";
