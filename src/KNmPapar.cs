@@ -54,12 +54,16 @@ namespace KNmPaparBD
         }
         /// <summary>
         /// Must be called before any other member, because com stays null until then. Each call
-        /// creates a new channel from the given values.
+        /// aborts the previous channel and creates a new one from the given values.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             ServiceWrapper<IKNmPaparWCF> wrappedService = new ServiceWrapper<IKNmPaparWCF>(valueA, valueB);
             com = wrappedService.Channel;
         }
