@@ -64,8 +64,7 @@ namespace KNmPaparBD
             {
                 ((IClientChannel)com).Abort();
             }
-            ServiceWrapper<IKNmPaparWCF> wrappedService = new ServiceWrapper<IKNmPaparWCF>(valueA, valueB);
-            com = wrappedService.Channel;
+            com = new ServiceWrapper<IKNmPaparWCF>(valueA, valueB).Channel;
         }
 
         /// <summary>
@@ -378,11 +377,9 @@ namespace KNmPaparBD
         }
         public DateTime BuscarFechaServidor()
         {
-            DateTime retorno;
             try
             {
-                retorno = com.BuscarFechaServidor();
-                return retorno;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -458,9 +455,7 @@ namespace KNmPaparBD
             try
             {
                 Object[] _objArrIN = (Object[])pDataIN;
-                int _int = com.GenerarRMT(_objArrIN);
-                return _int;
-
+                return com.GenerarRMT(_objArrIN);
             }
             catch (FaultException ex)
             {
